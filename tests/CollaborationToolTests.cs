@@ -1,7 +1,7 @@
 using System.IO;
 using System.Resources;
 using CollaborationToolPluginInterface;
-using Newtonsoft.Json.Linq;
+using DorriNo.Helper;
 using Xunit;
 
 namespace DorriNo.Tests
@@ -19,13 +19,14 @@ namespace DorriNo.Tests
         [Fact]
         public void Load_WritesTheConfigWithADeviceIdThatTheNextToolKeeps()
         {
+            var configManager = new ConfigManager<VelvodexMeetingFreemiumConfiguration> { FileName = fixture.ConfigFile };
             File.Delete(fixture.ConfigFile);
             new CollaborationTool();
-            var deviceId = (string)JObject.Parse(File.ReadAllText(fixture.ConfigFile))["DeviceId"];
+            var deviceId = configManager.Load().DeviceId;
             Assert.False(string.IsNullOrWhiteSpace(deviceId));
 
             new CollaborationTool();
-            Assert.Equal(deviceId, (string)JObject.Parse(File.ReadAllText(fixture.ConfigFile))["DeviceId"]);
+            Assert.Equal(deviceId, configManager.Load().DeviceId);
         }
 
         [Fact]
