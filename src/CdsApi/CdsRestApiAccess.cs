@@ -248,9 +248,8 @@ namespace DorriNo.CdsApi
             }
             if (certificate.Subject.Equals("CN=" + PbxServer, StringComparison.InvariantCultureIgnoreCase))
             {
-                Trace.TraceWarning("The CDS REST API certificate is NOT TRUSTED. But the subject matches, " +
-                    "so we assume it's a development installation with a self-signed certificate.");
-                return true;
+                Trace.TraceWarning("The CDS REST API certificate is NOT TRUSTED, although the subject matches. " +
+                    "A development installation with a self-signed certificate must trust it on this machine.");
             }
 
             Trace.TraceError($"The CDS REST API certificate is NOT TRUSTED and is rejected: {error}");
