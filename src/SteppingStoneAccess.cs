@@ -96,9 +96,9 @@ namespace DorriNo
 
                 Trace.TraceInformation($"SteppingStone reply status: {result.StatusCode}");
                 result.EnsureSuccessStatusCode();
-                var decoderRing = JsonConvert.DeserializeObject<SteppingStoneReply>(jsonResult);
+                var reply = JsonConvert.DeserializeObject<SteppingStoneReply>(jsonResult);
                 Trace.TraceInformation("Returning SteppingStone token: ***");
-                return decoderRing.access_token;
+                return reply.access_token;
             }
             catch (Exception ex)
             {
