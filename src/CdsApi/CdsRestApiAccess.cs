@@ -71,10 +71,7 @@ namespace DorriNo.CdsApi
                     {
                         PbxServer = clientLineMgr.DispGetCurrentServer;
                         PbxUser = clientLineMgr.DispGetCurrentUser;
-                        clientLineMgr.GetAccessTokens(out int userId, out string currentAccessToken, out string velvodexWareAccessToken);
-                        _userId = userId;
-                        _currentAccessToken = currentAccessToken;
-                        _velvodexWareAccessToken = velvodexWareAccessToken;
+                        clientLineMgr.GetAccessTokens(out _userId, out _currentAccessToken, out _velvodexWareAccessToken);
                     }
                     finally
                     {
